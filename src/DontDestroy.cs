@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DontDestroy : MonoBehaviour {
+
+	private void Awake() {
+		DontDestroyOnLoad(gameObject);
+	}
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+public class StateChangeEvent :UnityEvent<GameplayStates> {
+}

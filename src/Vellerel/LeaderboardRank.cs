@@ -1,0 +1,7 @@
+namespace Vellerel
+{
+	public class LeaderboardRank {
+		public Leaderboard board;
+		public Score me;
+	}
+}
