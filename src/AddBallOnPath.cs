@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using TouchScript;
-using TouchScript.Gestures;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;

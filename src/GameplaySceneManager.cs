@@ -7,15 +7,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Events;
 using UnityEngine.Analytics;
 
-public enum GameplayStates
-{
-    WaitingForShoot = 0,
-    Shooting,
-    Playing,
-    Over,
-    Pause,
-    Store
-}
 public class GameplaySceneManager : Singleton<GameplaySceneManager>
 {
 
@@ -212,7 +203,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             {
                 for (int j = 0; j < CurrentLevel.Cells.GetLength(1); j++)
                 {
-                    if (CurrentLevel.Cells[k, j] != TileType.None)
+                    if (CurrentLevel.Cells[k, j] != TileType.Empty)
                     {
                         GameObject g;
                         if (CurrentLevel.Cells[k, j] == TileType.LazerH || CurrentLevel.Cells[k, j] == TileType.LazerV || CurrentLevel.Cells[k, j] == TileType.AddBalls || CurrentLevel.Cells[k, j] == TileType.Emoji)
@@ -294,7 +285,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
 
             for (int j = 0; j < CurrentLevel.Cells.GetLength(1); j++)
             {
-                if (CurrentLevel.Cells[k2, j] != TileType.None)
+                if (CurrentLevel.Cells[k2, j] != TileType.Empty)
                 {
                     GameObject g;
                     if (CurrentLevel.Cells[k2, j] == TileType.LazerH || CurrentLevel.Cells[k2, j] == TileType.LazerV || CurrentLevel.Cells[k2, j] == TileType.AddBalls || CurrentLevel.Cells[k2, j] == TileType.Emoji)
@@ -391,11 +382,11 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
                 // At MoveCount 0, PercentageMax is 0, so this loop always rerolls until it gets a
                 // brick, an Emoji or a triangle. Empty cells and pickups appear only on later
                 // moves.
-                while ((t == TileType.None || t == TileType.AddBalls || t == TileType.LazerH || t == TileType.LazerV || t == TileType.Bomb) && SharedReferences.SysRandom.Next(0, 100) >= PercentageMax)
+                while ((t == TileType.Empty || t == TileType.AddBalls || t == TileType.LazerH || t == TileType.LazerV || t == TileType.Bomb) && SharedReferences.SysRandom.Next(0, 100) >= PercentageMax)
                 {
                     t = (TileType)SharedReferences.SysRandom.Next(0, MaxValue);
                 }
-                if (t != TileType.None)
+                if (t != TileType.Empty)
                 {
                     GameObject g;
 
@@ -1323,10 +1314,4 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
     {
         AudioManager.PlayClick();
     }
-}
-
-[Serializable]
-public class StateChangeEvent : UnityEvent<GameplayStates>
-{
-
 }

@@ -20,13 +20,13 @@ public class SharedReferences : Singleton<SharedReferences>
         // Sized by the largest TileType value and indexed by enum value, so every mapped TileType
         // value must stay below that maximum.
         Prefab_Bricks = new GameObject[Utils.GetMaxValue<TileType>()];
-        Prefab_Bricks[(int)TileType.Square] = Prefab_Square;
+        Prefab_Bricks[(int)TileType.Block] = Prefab_Square;
         Prefab_Bricks[(int)TileType.Emoji] = Prefab_Emoji;
         Prefab_Bricks[(int)TileType.Triangle1] = Prefab_Triangle1;
         Prefab_Bricks[(int)TileType.Triangle2] = Prefab_Triangle2;
         Prefab_Bricks[(int)TileType.Triangle3] = Prefab_Triangle3;
         Prefab_Bricks[(int)TileType.Triangle4] = Prefab_Triangle4;
-        Prefab_Bricks[(int)TileType.PlusOne] = Prefab_AddBalls;
+        Prefab_Bricks[(int)TileType.AddBalls] = Prefab_AddBalls;
         Prefab_Bricks[(int)TileType.LazerH] = Prefab_Lazer;
         Prefab_Bricks[(int)TileType.LazerV] = Prefab_LazerV;
         Prefab_Bricks[(int)TileType.Bomb] = Prefab_Bomb;

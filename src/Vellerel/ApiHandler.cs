@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace Vellerel {
 	public class ApiHandler : Singleton<ApiHandler> {
@@ -42,7 +41,7 @@ namespace Vellerel {
 				user = new User();
 		}
 
-		public static IEnumerator Register(string username, string email, string pwd, Action OnSuccess, Action<ErrorCode> OnFail) {
+		public static IEnumerator Register(string username, string email, string pwd, Action OnSuccess, Action<ErrorCode> OnFail = null) {
 			WWWForm form = new WWWForm();
 			form.AddField(KEY_USERNAME, username);
 			if (!string.IsNullOrEmpty(email)) {
