@@ -30,6 +30,8 @@ public class MainMenuSceneManager : Singleton<MainMenuSceneManager>
     {
         AdManager.ShowBanner("bottom");
         Mute = Utils.GetBool("mute", false);
+        MusicCross.SetActive(Mute);
+        AudioListener.volume = Mute ? 0 : 1;
         CheckDailyBonus();
         ScoreManager.Instance.Paws.SetText(DiamondsText);
         // A fresh install registers first, then fills the username and loads the leaderboard only

@@ -49,7 +49,8 @@ namespace UnityEngine
             this.name = name;
             asset = Engine.BuildingPrefabs;
             if (!asset) Engine.objects.Add(this);
-            transform = AddComponent<RectTransform>();
+            transform = new RectTransform { gameObject = this, awoken = true };
+            components.Add(transform);
         }
 
         public GameObject gameObject => this;
@@ -75,6 +76,12 @@ namespace UnityEngine
             return c;
         }
 
+        public void SendMessage(string methodName, object value)
+        {
+            foreach (Component c in components.ToList()) Engine.Send(c, methodName, value);
+        }
+
+        public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
         public T GetComponentInChildren<T>()
         {

@@ -34,7 +34,7 @@ namespace UnityEngine
                 if (values == null || loadedFrom != FilePath)
                 {
                     loadedFrom = FilePath;
-                    values = File.Exists(loadedFrom) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(loadedFrom)) : new Dictionary<string, object>();
+                    values = File.Exists(loadedFrom) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(loadedFrom), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) : new Dictionary<string, object>();
                 }
                 return values;
             }
@@ -51,6 +51,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Set(key, (long)value);
         public static void SetString(string key, string value) => Set(key, value);
         public static bool HasKey(string key) => Values.ContainsKey(key);
+        internal static void Unload() => values = null;
         public static void DeleteAll() { Values.Clear(); File.Delete(loadedFrom); }
     }
 

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Vellerel;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Drives the player in process with typed commands, as a person does. Each case starts afresh:
+/// its own save and leaderboard files, no object left from the case before, and the statics that a
+/// new process would start without.
+/// </summary>
+public sealed class Play : IDisposable
+{
+    readonly StringWriter output = new StringWriter();
+    readonly TextWriter console = Console.Out;
+    public readonly string Folder = Directory.CreateTempSubdirectory("game").FullName;
+
+    public Play(string prefs = null)
+    {
+        Environment.SetEnvironmentVariable("PLAYERPREFS", Path.Combine(Folder, "prefs.json"));
+        Environment.SetEnvironmentVariable("DASHBOARD_DATA", Path.Combine(Folder, "dashboard.json"));
+        PlayerPrefs.DeleteAll();
+        if (prefs != null) File.WriteAllText(Path.Combine(Folder, "prefs.json"), prefs);
+        Console.SetOut(output);
+        Start();
+    }
+
+    /// <summary>Quits and starts the game again on the same files, as a second run does; gives what it printed.</summary>
+    public string Start()
+    {
+        int from = output.GetStringBuilder().Length;
+        Engine.Quit();
+        typeof(ApiHandler).GetProperty("user").SetValue(null, null);
+        ApiHandler.AppLeaderboard = null;
+        Program.Start();
+        Program.Wait(0.5f);
+        return output.ToString().Substring(from);
+    }
+
+    /// <summary>Runs the commands and gives what they printed.</summary>
+    public string Run(params string[] commands)
+    {
+        int from = output.GetStringBuilder().Length;
+        foreach (string c in commands) Program.Run(c);
+        Assert.Equal(0, UnityEngine.Debug.Errors);
+        return output.ToString().Substring(from);
+    }
+
+    public GameObject this[string path] => Program.Find(path).Single();
+    public string Text(string path) => this[path].GetComponent<Text>().text;
+    public bool Active(string path) => this[path].activeInHierarchy;
+
+    public void Dispose()
+    {
+        Console.SetOut(console);
+        UnityEngine.Debug.Errors = 0;
+        Engine.Quit();
+    }
+}
