@@ -69,7 +69,8 @@ public static class Program
                     }
                     break;
                 case "type":
-                    foreach (GameObject g in Find(words[1])) g.GetComponent<InputField>().text = words.Length > 2 ? words[2] : "";
+                    string text = line.TrimStart().Length > 6 + words[1].Length ? line.TrimStart().Substring(6 + words[1].Length) : "";
+                    foreach (GameObject g in Find(words[1])) g.GetComponent<InputField>().text = text;
                     break;
                 case "down":
                 case "drag":

@@ -30,13 +30,14 @@ public sealed class Play : IDisposable
     }
 
     /// <summary>Quits and starts the game again on the same files, as a second run does; gives what it printed.</summary>
-    public string Start()
+    public string Start(bool online = true)
     {
         int from = output.GetStringBuilder().Length;
         Engine.Quit();
         typeof(ApiHandler).GetProperty("user").SetValue(null, null);
         ApiHandler.AppLeaderboard = null;
         Program.Start();
+        if (!online) WWW.Hosts.Clear();
         Program.Wait(0.5f);
         return output.ToString().Substring(from);
     }
