@@ -102,9 +102,8 @@ public static class Program
         {
             Debug.LogException(e);
         }
-        // One frame for the input, and one for what it started (a scene loaded at its end starts now).
-        Engine.Frame();
-        Engine.Frame();
+        // A tenth of a second passes before the next command, as it does between a person's taps.
+        Wait(0.1f);
     }
 
     static void Show(List<GameObject> objects)
