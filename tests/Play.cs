@@ -55,6 +55,25 @@ public sealed class Play : IDisposable
     public string Text(string path) => this[path].GetComponent<Text>().text;
     public bool Active(string path) => this[path].activeInHierarchy;
 
+    public const string Unlocked = "\"LS\": \"[true,true,true]\", \"LBC\": \"2030-01-01T00:00:00\"";
+    public const string Bricks = "MainCanvas/Board/Bricks/";
+
+    /// <summary>The main menu, Campaign, then the level; extra is more of the save, as JSON members.</summary>
+    public static Play Level(int n, string extra = "", params string[] output)
+    {
+        var play = new Play("{" + Unlocked + extra + "}");
+        string printed = play.Run("click Canvas/Buttons/Campaign", "click Canvas/Levels/Level" + n);
+        foreach (string line in output) Assert.Contains(line, printed);
+        return play;
+    }
+
+    public void Throw() => Run("down 100 0", "up 100 0", "wait 1.6");
+    public void Land() => Run("enter MainCanvas/Stopper Balls/*", "wait 0.5");
+    public void Move(int times = 1)
+    {
+        for (int i = 0; i < times; i++) { Throw(); Land(); }
+    }
+
     public void Dispose()
     {
         Console.SetOut(console);
