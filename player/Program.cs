@@ -102,7 +102,8 @@ public static class Program
         {
             Debug.LogException(e);
         }
-        // A tenth of a second passes before the next command, as it does between a person's taps.
+        // The input ends its frame; a tenth of a second passes before the next command, as between a person's taps.
+        Engine.EndOfFrame();
         Wait(0.1f);
     }
 

@@ -189,7 +189,7 @@ public class GameplayTests
         play.Run("click MainCanvas/PausePopup/Resume");
         Assert.Equal(GameplayStates.Playing, Game.State);
         Assert.False(play.Active("MainCanvas/PausePopup"));
-        play.Run("wait 3");
+        play.Run("wait 2");
         Assert.Equal(1, Time.timeScale);
         play.Run("wait 1");
         Assert.Equal(2, Time.timeScale);

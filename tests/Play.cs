@@ -67,7 +67,7 @@ public sealed class Play : IDisposable
         return play;
     }
 
-    public void Throw() => Run("down 100 0", "up 100 0", "wait 1.6");
+    public void Throw() => Run("down 100 0", "up 100 0", "wait 2");
     public void Land() => Run("enter MainCanvas/Stopper Balls/*", "wait 0.5");
     public void Move(int times = 1)
     {
