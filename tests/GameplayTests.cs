@@ -64,6 +64,18 @@ public class GameplayTests
         Assert.Equal(Color.white, Game.Stars[2].color);
     }
 
+    /// <summary>All bricks broken in move 6: the first and third rules hold, half within 5 moves does not.</summary>
+    [Fact]
+    public void StarsNeedTheirMoves()
+    {
+        using var play = Level(1);
+        play.Move(5);
+        play.Throw();
+        play.Run("hit " + Bricks + "*/Tile", "hit " + Bricks + "*/Tile");
+        Assert.Equal((Color)Game.StarCollectedColor, Game.Stars[1].color);
+        Assert.Equal(Color.white, Game.Stars[2].color);
+    }
+
     [Fact]
     public void MoveOverGathersBallsDropsRowsAndBringsTheNextRow()
     {
@@ -161,8 +173,7 @@ public class GameplayTests
     [Fact]
     public void EndlessAddsARandomRowEachMoveUntilTheLine()
     {
-        var play = new Play("{" + Play.Unlocked + "}");
-        using (play)
+        using (var play = new Play("{" + Play.Unlocked + "}"))
         {
             play.Run("click Canvas/Buttons/Endless");
             Assert.False(play.Active("MainCanvas/TopBar/Stars"));
