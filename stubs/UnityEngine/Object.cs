@@ -25,7 +25,7 @@ namespace UnityEngine
         public static void Destroy(Object o) { if (!ReferenceEquals(o, null)) Engine.pendingDestroys.Add(o); }
         public static void DontDestroyOnLoad(Object o) => Engine.Root(o).kept = true;
         public static T[] FindObjectsOfType<T>() where T : Object =>
-            Engine.components.OfType<T>().Where(c => !c.destroyed && (c as Component).gameObject.activeInHierarchy && !(c is Behaviour b && !b.enabled)).ToArray();
+            Engine.components.OfType<T>().Where(c => !c.destroyed && (c as Component).gameObject.activeInHierarchy).ToArray();
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays = true) where T : Object
