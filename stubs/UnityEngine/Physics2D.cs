@@ -10,7 +10,6 @@ namespace UnityEngine
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
-        public bool isKinematic;
         public void AddForce(Vector2 force) => velocity = force;
     }
 

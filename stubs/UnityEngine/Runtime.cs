@@ -97,10 +97,10 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
+        /// <summary>The last trigger set, which the player shows; nothing is animated.</summary>
         public string Trigger;
-        public readonly Dictionary<string, bool> Bools = new Dictionary<string, bool>();
         public void SetTrigger(string trigger) => Trigger = trigger;
-        public void SetBool(string key, bool value) => Bools[key] = value;
+        public void SetBool(string key, bool value) { }
     }
 
     public class Sprite : Object { }
