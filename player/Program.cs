@@ -78,7 +78,8 @@ public static class Program
                     var handler = BaseTouchHandler.Instance;
                     words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     if (handler == null || !handler.enabled || !handler.gameObject.activeInHierarchy) { Console.WriteLine("touch is off"); break; }
-                    Input.mousePosition = new Vector3(F(1), F(2));
+                    // A canvas point; a device gives the screen pixel, from the bottom left of the 720 x 1280 screen.
+                    Input.mousePosition = new Vector3(F(1) + 360, F(2) + 640);
                     if (words[0] == "down") handler.OnPointerDown(new PointerEventData());
                     else if (words[0] == "drag") handler.OnDrag(new PointerEventData());
                     else handler.OnPointerUp(new PointerEventData());
@@ -124,7 +125,7 @@ public static class Program
         foreach (MonoBehaviour c in g.GetComponents<MonoBehaviour>().Where(c => !c.enabled)) parts.Add("(" + c.GetType().Name + " off)");
         if (g.transform.localRotation.eulerAngles.z is float z && z != 0) parts.Add(FormattableString.Invariant($"turned {z:0}"));
         if (g.GetComponent<Animator>() is Animator a && a.Trigger != null) parts.Add("animation " + a.Trigger);
-        Vector3 p = g.transform.position;
+        Vector3 p = g.transform.position * 100; // in canvas pixels: 1 world unit is 100
         parts.Add(FormattableString.Invariant($"at {p.x:0.#} {p.y:0.#}"));
         Console.WriteLine(string.Join(" ", parts));
         for (int k = 0; k < g.transform.childCount; k++) Show(g.transform.GetChild(k).gameObject, depth + 1);

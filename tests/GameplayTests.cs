@@ -15,7 +15,7 @@ public class GameplayTests
     {
         using var play = Level(1, "", "ad: banner shown at the top", "level_started level_number=1");
         Assert.Equal(new[] { "2", "2", "1", "2", "1", "2", "1", "1" }, Enumerable.Range(0, 8).Select(i => play.Text(Bricks + i + "/Health")));
-        Assert.Equal(233, play[Bricks + "0"].transform.position.y, 1);
+        Assert.Equal(2.33, play[Bricks + "0"].transform.position.y, 2);
         Assert.Equal("x23", play["BallCount"].GetComponent<TextMesh>().text);
         Assert.True(play.Active("MainCanvas/Tutorial"));
         Assert.All(Game.Stars, s => Assert.Equal(Color.white, s.color));
@@ -32,7 +32,13 @@ public class GameplayTests
         play.Run("down 100 -500", "up 100 -500", "wait 1");
         Assert.Equal(GameplayStates.WaitingForShoot, Game.State);
         Assert.False(play.Active("MainCanvas/Tutorial"));
-        play.Run("down 100 0", "drag -100 0", "up -100 0", "wait 1");
+        play.Run("down 100 0");
+        Vector3 bounce = play["MainCanvas/SecondaryTrajectory"].transform.position;
+        Assert.Equal((2.52, 6.4), (System.Math.Round(bounce.x, 2), System.Math.Round(bounce.y, 2)));
+        play.Run("drag 300 -300");
+        bounce = play["MainCanvas/SecondaryTrajectory"].transform.position;
+        Assert.Equal((3.6, -2.76), (System.Math.Round(bounce.x, 2), System.Math.Round(bounce.y, 2)));
+        play.Run("drag -100 0", "up -100 0", "wait 1");
         Assert.Equal(GameplayStates.Playing, Game.State);
         Assert.True(play.Active("MainCanvas/BottomBar/Magnet"));
         Assert.False(play.Active("MainCanvas/BottomBar/PowerUps"));
@@ -87,9 +93,9 @@ public class GameplayTests
         Assert.Equal(GameplayStates.WaitingForShoot, Game.State);
         Assert.Equal(263 - 64, Top);
         Assert.Equal("AddBalls(Clone)", play[Bricks + "8"].name);
-        Assert.Equal(233, play[Bricks + "8"].transform.position.y, 1);
+        Assert.Equal(2.33, play[Bricks + "8"].transform.position.y, 2);
         Assert.True(play.Active("MainCanvas/BottomBar/PowerUps"));
-        Assert.All(Program.Find("Balls/*"), b => Assert.Equal(new Vector3(0, -420), b.transform.position));
+        Assert.All(Program.Find("Balls/*"), b => Assert.Equal(new Vector3(0, -4.2f), b.transform.position));
         play.Move();
         Assert.Equal(263 - 128, Top);
         Assert.Equal(new[] { "1", "1" }, new[] { 9, 10 }.Select(i => play.Text(Bricks + i + "/Health")));
@@ -138,16 +144,39 @@ public class GameplayTests
         play.Move(4);
         Assert.True(play.Active("MainCanvas/GameoverPopup"));
         Assert.Equal("GameOver", play.Text("MainCanvas/GameoverPopup/Title"));
-        Assert.Contains("ad: rewarded video shown", play.Run("click MainCanvas/GameoverPopup/Continue", "wait 1.2"));
+        string printed = play.Run("click MainCanvas/GameoverPopup/Continue", "wait 1.2");
+        Assert.Contains("ad: rewarded video shown", printed);
         Assert.False(play.Active("MainCanvas/GameoverPopup"));
         Assert.Equal(GameplayStates.WaitingForShoot, Game.State);
-        Assert.Empty(Program.Find(Bricks + "16/Tile"));
-        Assert.Empty(Program.Find(Bricks + "12/Tile"));
-        Assert.Equal("3", play.Text(Bricks + "5/Health"));
+        Assert.Empty(Program.Find(Bricks + "13/Tile"));
+        Assert.Empty(Program.Find(Bricks + "10/Tile"));
+        // The two lasers in the bottom row fire: the vertical one clears its column above the removed rows too.
+        Assert.Contains("sound: Lazer", printed);
+        Assert.Empty(Object.FindObjectsOfType<Pickable>());
+        Assert.DoesNotContain(Object.FindObjectsOfType<Brick>(), b => System.Math.Round(b.transform.position.x * 100) == 290);
+        Assert.Equal("1", play.Text(Bricks + "1/Health"));
         float top = Top;
         play.Move();
         Assert.Equal(top, Top);
         Assert.False(play.Active("MainCanvas/GameoverPopup"));
+    }
+
+    /// <summary>Level 1 with the shown bricks broken: the +1 pickup reaches the line first, ends the game unfired, and fires on the continue.</summary>
+    [Fact]
+    public void APickupAtTheLineEndsTheGameAndFiresOnlyWhenItsRowIsRemoved()
+    {
+        using var play = Level(1);
+        play.Throw();
+        play.Run("hit " + Bricks + "*/Tile", "hit " + Bricks + "*/Tile");
+        play.Land();
+        play.Move(9);
+        Assert.Equal("GameOver", play.Text("MainCanvas/GameoverPopup/Title"));
+        Assert.Single(Object.FindObjectsOfType<Pickable>());
+        Assert.Equal(23, BallController.Instance.BallCount);
+        play.Run("click MainCanvas/GameoverPopup/Continue", "wait 1.2");
+        Assert.Empty(Object.FindObjectsOfType<Pickable>());
+        Assert.Equal(24, BallController.Instance.BallCount);
+        Assert.Equal("Completed", play.Text("MainCanvas/GameoverPopup/Title"));
     }
 
     [Fact]
@@ -157,7 +186,7 @@ public class GameplayTests
         play.Move(4);
         play.Run("click MainCanvas/GameoverPopup/PayToRemove", "wait 1.2");
         Assert.Equal("10", play.Text("MainCanvas/TopBar/Diamonds"));
-        Assert.Empty(Program.Find(Bricks + "16/Tile"));
+        Assert.Empty(Program.Find(Bricks + "13/Tile"));
         play.Move(4);
         Assert.True(play.Active("MainCanvas/GameoverPopup"));
         play.Run("click MainCanvas/GameoverPopup/PayToRemove");
@@ -182,7 +211,7 @@ public class GameplayTests
             play.Move();
             var added = Program.Find(Bricks + "*").Skip(20).ToList();
             Assert.InRange(added.Count, 1, 10);
-            Assert.All(added, t => Assert.Equal(233, t.transform.position.y, 1));
+            Assert.All(added, t => Assert.Equal(2.33, t.transform.position.y, 2));
             Assert.All(added.Select(t => t.transform.GetChild(0).GetComponent<Text>()).Where(t => t != null), h => Assert.InRange(int.Parse(h.text), 6, 8));
             play.Move(7);
             Assert.Equal("GameOver", play.Text("MainCanvas/GameoverPopup/Title"));

@@ -27,7 +27,7 @@ public class PowerUpTests
             play.Run("wait 5");
             Assert.Equal(52, BallController.Instance.BallCount);
             Assert.Equal("x52", play["BallCount"].GetComponent<TextMesh>().text);
-            Assert.All(Program.Find("Balls/*"), b => Assert.InRange((b.transform.position - new Vector3(0, -420)).magnitude, 0, 1));
+            Assert.All(Program.Find("Balls/*"), b => Assert.InRange((b.transform.position - new Vector3(0, -4.2f)).magnitude, 0, 0.01));
             Assert.False(Interactable(play, "AddBalls"));
             play.Move();
             Assert.Equal(24, BallController.Instance.BallCount);
@@ -114,7 +114,7 @@ public class PowerUpTests
         Assert.Contains("sound: Magnet", play.Run("click MainCanvas/BottomBar/Magnet", "wait 0.5"));
         Assert.Equal(GameplayStates.WaitingForShoot, Game.State);
         Assert.Equal(263 - 64, Top);
-        Assert.All(Program.Find("Balls/*"), b => Assert.Equal(new Vector3(0, -420), b.transform.position));
+        Assert.All(Program.Find("Balls/*"), b => Assert.Equal(new Vector3(0, -4.2f), b.transform.position));
     }
 
     [Fact]
@@ -134,7 +134,7 @@ public class PowerUpTests
             play.Throw();
             Assert.Contains("sound: Lazer", play.Run("enter " + Bricks + "15/Pickup Balls/0"));
             Assert.Equal(10, Object.FindObjectsOfType<Brick>().Length);
-            Assert.DoesNotContain(Object.FindObjectsOfType<Brick>(), b => b.transform.position.x == 290 || b.transform.position.y == -87);
+            Assert.DoesNotContain(Object.FindObjectsOfType<Brick>(), b => System.Math.Round(b.transform.position.x * 100) == 290 || System.Math.Round(b.transform.position.y * 100) == -87);
             Assert.Empty(Object.FindObjectsOfType<Pickable>());
         }
     }
@@ -147,7 +147,7 @@ public class PowerUpTests
         play.Run("hit " + Bricks + "7/Tile");
         Assert.Equal("1", play.Text(Bricks + "7/Health"));
         play.Run("hit " + Bricks + "7/Tile", "wait 0.2");
-        Assert.Equal(new[] { 105f, 105, 41, -23, -87, -87 }, Object.FindObjectsOfType<Brick>().Select(b => b.transform.position.y));
+        Assert.Equal(new[] { 105.0, 105, 41, -23, -87, -87 }, Object.FindObjectsOfType<Brick>().Select(b => System.Math.Round(b.transform.position.y * 100)));
         Assert.Empty(Object.FindObjectsOfType<BombBrick>());
         Assert.Equal("100", play.Text("MainCanvas/TopBar/Score"));
     }
@@ -160,7 +160,7 @@ public class PowerUpTests
         play.Run("hit " + Bricks + "1/Tile");
         Assert.Contains("touch is off", play.Run("down 100 0"));
         play.Run("wait 0.5");
-        Assert.Equal(-23 + 60, play[Bricks + "0"].transform.position.y, 1);
+        Assert.Equal(-0.23 + 0.6, play[Bricks + "0"].transform.position.y, 2);
         play.Land();
         Assert.Equal(263 - 64, Top);
 

@@ -77,11 +77,18 @@ namespace UnityEngine
         public static Vector3 mousePosition;
     }
 
-    /// <summary>The player's coordinates are world coordinates, so a screen point maps to itself.</summary>
+    /// <summary>The main camera: orthographic, of size 6.4, at 0 0 -10, over a 720 x 1280 screen (1 world unit = 100 screen pixels).</summary>
     public class Camera : Behaviour
     {
         public static Camera main { get; } = new Camera();
-        public Vector3 ScreenToWorldPoint(Vector3 p) => p;
+        const float Size = 6.4f, Width = 720, Height = 1280, Z = -10;
+
+        /// <summary>A screen pixel (from the bottom left) and a distance in front of the camera to a world point.</summary>
+        public Vector3 ScreenToWorldPoint(Vector3 p)
+        {
+            float unit = 2 * Size / Height;
+            return new Vector3((p.x - Width / 2) * unit, (p.y - Height / 2) * unit, Z + p.z);
+        }
     }
 
     public static class AudioListener
