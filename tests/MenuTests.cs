@@ -95,8 +95,11 @@ public class MenuTests
         Assert.False(play.Active(list + "Ball3/Lock"));
         Assert.Equal("[true,true,true,true,false,false,false,false,false,false]", PlayerPrefs.GetString("BS"));
 
-        play.Run("click Store(Clone)/Balls/Diamonds100");
-        Assert.Equal("105", play.Text("Canvas/Diamonds"));
+        Assert.Contains("billing: 100 diamonds not paid", play.Run("click Store(Clone)/Balls/Diamonds100"));
+        Assert.Equal("5", play.Text("Canvas/Diamonds"));
+        Billing.AnswerPaid = true;
+        Assert.Contains("billing: 500 diamonds paid", play.Run("click Store(Clone)/Balls/Diamonds500"));
+        Assert.Equal("505", play.Text("Canvas/Diamonds"));
         play.Run("click Store(Clone)/Balls/Close");
         Assert.False(play.Active("Store(Clone)"));
     }

@@ -78,6 +78,7 @@ public sealed class Play : IDisposable
     {
         Console.SetOut(console);
         UnityEngine.Debug.Errors = 0;
+        Billing.AnswerPaid = false;
         Engine.Quit();
     }
 }
