@@ -54,6 +54,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
     int EmojisMoving;
     int AddBallsPermanent = 0;
     int LastGeneratedAt = 0;
+    int DropCount = 0;
     bool Endless;
     bool CurrentWon;
     bool AddBallsUsed;
@@ -272,11 +273,11 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         }
         else
         {
-            // Each later move brings in the next grid row above the nine first shown. The row is
+            // Each drop brings in the next grid row above the nine first shown. The row is
             // placed at the top of the proxy parent and then reparented, so it lands at the top of
             // BricksParent, which has already moved down one row. Once the grid runs out, nothing
             // more is spawned.
-            int k2 = CurrentLevel.Cells.GetLength(0) - 9 - MoveCount;
+            int k2 = CurrentLevel.Cells.GetLength(0) - 9 - DropCount;
             if (k2 >= CurrentLevel.Cells.GetLength(0) || k2 < 0)
                 return;
 
@@ -481,6 +482,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
     }
     void MoveBricksDown()
     {
+        DropCount++;
         BricksParent.localPosition = new Vector3(BricksParent.localPosition.x, BricksParent.localPosition.y - TileSize - 4, BricksParent.localPosition.z);
         // Toggling the game-over trigger object off and on presumably makes the physics engine
         // send trigger enter events again for bricks that are now overlapping it after the move.
@@ -490,6 +492,10 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         if (Endless)
         {
             GenerateRandomLines(1);
+        }
+        else
+        {
+            Populate();
         }
     }
     void UpdateButtons()
@@ -810,7 +816,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         BallsCollected = CurrentBalls;
 
         // Rows advance at most once per throw, even if this method runs several times for the same
-        // move. A pending freeze charge skips the drop but still lets new rows be generated.
+        // move. A pending freeze charge skips the drop, and with it the new row.
         if (LastGeneratedAt < MoveCount)
         {
             if (FreezeTimes > 0)
@@ -830,10 +836,6 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
                     GenerateRandomLines(1);
                 }
             }
-            else
-            {
-                Populate();
-            }
             LastGeneratedAt = MoveCount;
         }
 
@@ -845,7 +847,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
 
         // Campaign win check at the end of a move. OnBrickDestroyed only checks for a win while
         // waiting to shoot, for example after a bomb or laser used between shots.
-        if (BrokenBricks == TotalBricks)
+        if (BrokenBricks == TotalBricks && Endless == false)
         {
             GameOver(true);
         }
@@ -1191,6 +1193,9 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             if (AtleastOne == false)
             {
                 Singleton<ScoreManager>.Instance.Paws.Add(2);
+                LazerButton.interactable = true;
+                LazerPopup.SetActive(false);
+                Singleton<BaseTouchHandler>.Instance.enabled = true;
                 return;
             }
 
@@ -1237,7 +1242,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
 			// of moving the bricks down.
 			FreezeTimes = 3;
 			FreezeButton.interactable = false;
-	         SetSuperPower(LazerTransform, Singleton<ScoreManager>.Instance.Lazers, 2);
+	         SetSuperPower(FreezeTransform, Singleton<ScoreManager>.Instance.Freezes, 2);
         }else
         {
             StoreManager.Show();
@@ -1245,7 +1250,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
                 StoreManager.Hide();
                 FreezeTimes = 3;
                 FreezeButton.interactable = false;
-                SetSuperPower(LazerTransform, Singleton<ScoreManager>.Instance.Lazers, 2);
+                SetSuperPower(FreezeTransform, Singleton<ScoreManager>.Instance.Freezes, 2);
             });
         }
     }

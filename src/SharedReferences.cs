@@ -17,8 +17,8 @@ public class SharedReferences : Singleton<SharedReferences>
 
     private void Start()
     {
-        // Sized by the largest TileType value and indexed by enum value, so every mapped TileType
-        // value must stay below that maximum.
+        // Sized one past the largest TileType value and indexed by enum value, so every TileType
+        // value, Bomb included, has a slot.
         Prefab_Bricks = new GameObject[Utils.GetMaxValue<TileType>()];
         Prefab_Bricks[(int)TileType.Block] = Prefab_Square;
         Prefab_Bricks[(int)TileType.Emoji] = Prefab_Emoji;

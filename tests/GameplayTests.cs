@@ -216,6 +216,13 @@ public class GameplayTests
             play.Move(7);
             Assert.Equal("GameOver", play.Text("MainCanvas/GameoverPopup/Title"));
         }
+        using (var play = new Play("{" + Play.Unlocked + ", \"D\": 3}"))
+        {
+            play.Run("click Canvas/Buttons/Endless", "click MainCanvas/BottomBar/PowerUps/Freeze", "click MainCanvas/BottomBar/PowerUps/Bomb");
+            Assert.Empty(Object.FindObjectsOfType<Brick>());
+            play.Move();
+            Assert.False(play.Active("MainCanvas/GameoverPopup"));
+        }
     }
 
     [Fact]

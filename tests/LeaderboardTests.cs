@@ -74,6 +74,10 @@ public class LeaderboardTests
         play.Start(online: false);
         Assert.True(play.Active("Canvas/NoInternet"));
         Assert.Equal("COULD NOT RETRIEVE LEADERBOARD. CHECK YOUR INTERNET CONNECTION.", play.Text("Canvas/NoInternet/Error"));
+        bool saved = false;
+        ApiHandler.user.SetScore(3, 7, () => saved = true);
+        play.Run("wait 0.1");
+        Assert.False(saved);
 
         PlayerPrefs.DeleteAll();
         play.Start(online: false);

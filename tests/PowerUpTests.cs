@@ -88,12 +88,14 @@ public class PowerUpTests
     public void FreezeHoldsTheRowsForThreeMoves()
     {
         using var play = Play.Level(2, ", \"D\": 2");
+        int tiles = Program.Find(Bricks + "*").Count;
         Assert.Contains("sound: Freeze", play.Run("click " + PowerUps + "Freeze"));
         Assert.Equal("0", play.Text("MainCanvas/TopBar/Diamonds"));
         play.Move(2);
         Assert.False(Interactable(play, "Freeze"));
         play.Move();
         Assert.Equal(263, Top);
+        Assert.Equal(tiles, Program.Find(Bricks + "*").Count);
         play.Move();
         Assert.Equal(263 - 64, Top);
         Assert.True(Interactable(play, "Freeze"));

@@ -67,11 +67,13 @@ namespace Vellerel {
 			}
 			else {
 				if (response.errors.ContainsKey(KEY_USERNAME))
-					OnFail((ErrorCode)response.errors[KEY_USERNAME][0].code);
+					OnFail?.Invoke((ErrorCode)response.errors[KEY_USERNAME][0].code);
 				else if (response.errors.ContainsKey(KEY_PASSWORD))
-					OnFail((ErrorCode)response.errors[KEY_PASSWORD][0].code);
+					OnFail?.Invoke((ErrorCode)response.errors[KEY_PASSWORD][0].code);
 				else if (response.errors.ContainsKey(KEY_EMAIL))
-					OnFail((ErrorCode)response.errors[KEY_EMAIL][0].code);
+					OnFail?.Invoke((ErrorCode)response.errors[KEY_EMAIL][0].code);
+				else
+					OnFail?.Invoke(ErrorCode.UNKNOWN);
 			}
 		}
 
@@ -107,6 +109,8 @@ namespace Vellerel {
 					OnFail(ErrorCode.USERNAME_REQUIRED);
 				else if (response.errors.ContainsKey(KEY_PASSWORD))
 					OnFail((ErrorCode)response.errors[KEY_PASSWORD][0].code);
+				else
+					OnFail?.Invoke(ErrorCode.UNKNOWN);
 			}
 		}
 
@@ -191,8 +195,12 @@ namespace Vellerel {
 			var www = new WWW(LEADERBOARD_UPDATE_URL, form.data, Headers);
 			yield return www;
 
+			if (www.error != null)
+				yield break;
 
-			OnSuccess?.Invoke();
+			var response = JsonConvert.DeserializeObject<ApiResponse<ApiResponseData>>(www.text);
+			if (response.status)
+				OnSuccess?.Invoke();
 		}
 	}
 }
