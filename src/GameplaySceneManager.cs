@@ -86,7 +86,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         AdManager.ShowBanner("top");
         ScoreText.text = "0";
 
-        Singleton<ScoreManager>.Instance.Paws.SetText(DiamondsText);
+        Singleton<ScoreManager>.Instance.Diamonds.SetText(DiamondsText);
 
         if (SceneChanger.GetData() != null && SceneChanger.GetData().ContainsKey("level"))
         {
@@ -929,7 +929,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
     public void PayToRemove()
     {
 
-        if (Singleton<ScoreManager>.Instance.Paws.Add(-150))
+        if (Singleton<ScoreManager>.Instance.Diamonds.Add(-150))
         {
             RemoveLinesAndContinue(3);
         }
@@ -998,7 +998,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         }
         else
         {
-            if (Singleton<ScoreManager>.Instance.Paws.Add(-AddBallCosts[AddBallsPurchased]))
+            if (Singleton<ScoreManager>.Instance.Diamonds.Add(-AddBallCosts[AddBallsPurchased]))
             {
                 AddBallsPurchased++;
                 // The purchase index stops at the last price, so every later purchase costs the
@@ -1163,7 +1163,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         // The laser is only offered while at least one brick is present.
         if (FindObjectsOfType<Brick>().Length <= 0)
             return;
-        if (Singleton<ScoreManager>.Instance.Paws.Add(-2))
+        if (Singleton<ScoreManager>.Instance.Diamonds.Add(-2))
         {
             LazerButton.interactable = false;
             LazerPopup.SetActive(true);
@@ -1192,7 +1192,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             // If no tile can be picked, the 2-unit charge is refunded and the mode is not shown.
             if (AtleastOne == false)
             {
-                Singleton<ScoreManager>.Instance.Paws.Add(2);
+                Singleton<ScoreManager>.Instance.Diamonds.Add(2);
                 LazerButton.interactable = true;
                 LazerPopup.SetActive(false);
                 Singleton<BaseTouchHandler>.Instance.enabled = true;
@@ -1235,7 +1235,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
 
     public void Freeze()
     {
-		if (Singleton<ScoreManager>.Instance.Paws.Add(-2))
+		if (Singleton<ScoreManager>.Instance.Diamonds.Add(-2))
 		{
 			AudioManager.PlayFreeze();
 			// A freeze covers three upcoming row drops; each one is used up in OnMoveOver instead
@@ -1283,7 +1283,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         {
             // With no bomb charges, one is bought and the method runs again to use it. The ad path
             // instead applies the blast directly, without adding a charge.
-            if (Singleton<ScoreManager>.Instance.Paws.Add(-BombCosts[BombsPurchased]))
+            if (Singleton<ScoreManager>.Instance.Diamonds.Add(-BombCosts[BombsPurchased]))
             {
                 Singleton<ScoreManager>.Instance.Bombs.Add(1);
                 BombsPurchased++;

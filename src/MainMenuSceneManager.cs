@@ -33,7 +33,7 @@ public class MainMenuSceneManager : Singleton<MainMenuSceneManager>
         MusicCross.SetActive(Mute);
         AudioListener.volume = Mute ? 0 : 1;
         CheckDailyBonus();
-        ScoreManager.Instance.Paws.SetText(DiamondsText);
+        ScoreManager.Instance.Diamonds.SetText(DiamondsText);
         // A fresh install registers first, then fills the username and loads the leaderboard only
         // from the success callback.
         if (!ApiHandler.user.IsLoggedIn())

@@ -77,15 +77,15 @@ class SettingsManager : Singleton<SettingsManager>
             case 3: ScoreManager.Instance.Bombs.Add(1);
                 ScoreManager.Instance.AddBalls.Add(1);
                 break;
-            case 4: ScoreManager.Instance.Paws.Add(50);
+            case 4: ScoreManager.Instance.Diamonds.Add(50);
                 break;
-            case 5: ScoreManager.Instance.Paws.Add(50);
+            case 5: ScoreManager.Instance.Diamonds.Add(50);
                 ScoreManager.Instance.Bombs.Add(1);
                 break;
-            case 6: ScoreManager.Instance.Paws.Add(50);
+            case 6: ScoreManager.Instance.Diamonds.Add(50);
                 ScoreManager.Instance.AddBalls.Add(1);
                 break;
-            case 7: ScoreManager.Instance.Paws.Add(100);
+            case 7: ScoreManager.Instance.Diamonds.Add(100);
                 break;
         }
         if (CurrentDailyBonusDay >= 7)
@@ -128,7 +128,7 @@ class SettingsManager : Singleton<SettingsManager>
 
     /// <summary>
     /// Zero stars never creates or changes an entry. Only improvements are saved, and the
-    /// difference is paid in Paws: going from 1 to 3 stars adds 2.
+    /// difference is paid in diamonds: going from 1 to 3 stars adds 2.
     /// </summary>
     public void SetStars(int Level, int Stars)
     {
@@ -144,7 +144,7 @@ class SettingsManager : Singleton<SettingsManager>
             }
             if (LevelStars[Level] < Stars)
             {
-                ScoreManager.Instance.Paws.Add(Stars - LevelStars[Level]);
+                ScoreManager.Instance.Diamonds.Add(Stars - LevelStars[Level]);
                 LevelStars[Level] = Stars;
                 PlayerPrefs.SetString("LSTARS", JsonConvert.SerializeObject(LevelStars));
             }

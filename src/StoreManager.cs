@@ -43,7 +43,7 @@ class StoreManager : Singleton<StoreManager>
 
     public void BuyDiamonds(int i)
     {
-        ScoreManager.Instance.Paws.Add(i);
+        ScoreManager.Instance.Diamonds.Add(i);
     }
 
     public void BuyBall(int i)
@@ -56,7 +56,7 @@ class StoreManager : Singleton<StoreManager>
             SettingsManager.Instance.SelectBall(i);
             Utils.GetChild(BallsParent, SettingsManager.Instance.SelectedBall, 0, 1).GetComponent<RotateEternally>().enabled = true;
         }
-        else if (ScoreManager.Instance.Paws.Add(-10))
+        else if (ScoreManager.Instance.Diamonds.Add(-10))
         {
             SettingsManager.Instance.UnlockBall(i);
             Utils.GetChild(BallsParent, i, 0, 1).localPosition = Vector2.zero;
