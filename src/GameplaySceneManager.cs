@@ -86,7 +86,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         AdManager.ShowBanner("top");
         ScoreText.text = "0";
 
-        Singleton<ScoreManager>.Instance.Diamonds.SetText(DiamondsText);
+        ScoreManager.Instance.Diamonds.SetText(DiamondsText);
 
         if (SceneChanger.GetData() != null && SceneChanger.GetData().ContainsKey("level"))
         {
@@ -106,7 +106,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             if (CurrentBalls > 43)
                 CurrentBalls = 43;
 
-            Singleton<BallController>.Instance.SetBalls(CurrentBalls, false);
+            BallController.Instance.SetBalls(CurrentBalls, false);
             BallsCollected = CurrentBalls;
 
             Populate();
@@ -114,7 +114,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         else
         {
 
-            Singleton<BallController>.Instance.SetBalls(22, false);
+            BallController.Instance.SetBalls(22, false);
             BallsCollected = 22;
             Endless = true;
 
@@ -124,19 +124,19 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
 
         }
 
-        TargetBallLocalPosition = Singleton<BallController>.Instance.transform.GetChild(0).localPosition;
-        TargetBallPosition = Singleton<BallController>.Instance.transform.position;
+        TargetBallLocalPosition = BallController.Instance.transform.GetChild(0).localPosition;
+        TargetBallPosition = BallController.Instance.transform.position;
 
         ChangeState(GameplayStates.WaitingForShoot);
-        SetSuperPower(BombTransform, Singleton<ScoreManager>.Instance.Bombs, BombCosts[BombsPurchased]);
-        SetSuperPower(LazerTransform, Singleton<ScoreManager>.Instance.Lazers,2);
-        SetSuperPower(FreezeTransform, Singleton<ScoreManager>.Instance.Freezes,2);
-        SetSuperPower(AddBallsTransform, Singleton<ScoreManager>.Instance.AddBalls, AddBallCosts[AddBallsPurchased]);
+        SetSuperPower(BombTransform, ScoreManager.Instance.Bombs, BombCosts[BombsPurchased]);
+        SetSuperPower(LazerTransform, ScoreManager.Instance.Lazers,2);
+        SetSuperPower(FreezeTransform, ScoreManager.Instance.Freezes,2);
+        SetSuperPower(AddBallsTransform, ScoreManager.Instance.AddBalls, AddBallCosts[AddBallsPurchased]);
 
         
         UpdateStars();
 
-        BallEffect.transform.position = Singleton<BallController>.Instance.transform.GetChild(0).position;
+        BallEffect.transform.position = BallController.Instance.transform.GetChild(0).position;
         BallEffect.SetActive(true);
     }
     void ShowTutorial()
@@ -691,11 +691,11 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
                 AdManager.ShowStatic();
             }
             GameOverText.text = "Completed";
-            Singleton<SettingsManager>.Instance.UnlockLevel(CurrentLevel.LevelNumber);
+            SettingsManager.Instance.UnlockLevel(CurrentLevel.LevelNumber);
             ContinueText.text = "Next Level";
             ContinueObject.SetActive(true);
 
-            Singleton<SettingsManager>.Instance.SetStars(CurrentLevel.LevelNumber, CollectedStars);
+            SettingsManager.Instance.SetStars(CurrentLevel.LevelNumber, CollectedStars);
         }
         else
         {
@@ -710,7 +710,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         MoveCount++;
         ChangeState(GameplayStates.Shooting);
         BallsCollected = 0;
-        Singleton<BallController>.Instance.Throw(Vector3.Normalize(Towards));
+        BallController.Instance.Throw(Vector3.Normalize(Towards));
 
         TimeRoutine = StartCoroutine(Timer());
 
@@ -728,7 +728,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             TargetBallPosition = Ball.transform.position;
             TargetBallLocalPosition.y = 0;
         }
-        else if (BallsCollected == Singleton<BallController>.Instance.BallCount)
+        else if (BallsCollected == BallController.Instance.BallCount)
         {
             OnMoveOver();
         }
@@ -751,7 +751,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             IgnoreMouseDown = true;
             return;
         }
-        TargetBallPosition = Singleton<BallController>.Instance.transform.GetChild(0).position;
+        TargetBallPosition = BallController.Instance.transform.GetChild(0).position;
         IgnoreMouseDown = false;
         PrimaryTrajectory.SetActive(true);
 
@@ -776,7 +776,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         if (State != GameplayStates.WaitingForShoot)
             return;
         IgnoreMouseDown = false;
-        TargetBallPosition = Singleton<BallController>.Instance.transform.GetChild(0).position;
+        TargetBallPosition = BallController.Instance.transform.GetChild(0).position;
         SetAngle(PassThrough);
 
     }
@@ -798,10 +798,10 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             return;
         }
         // The move closes only once every ball has been collected.
-        if (BallsCollected < Singleton<BallController>.Instance.BallCount)
+        if (BallsCollected < BallController.Instance.BallCount)
             return;
 
-        BallEffect.transform.position = Singleton<BallController>.Instance.transform.GetChild(0).position;
+        BallEffect.transform.position = BallController.Instance.transform.GetChild(0).position;
         BallEffect.SetActive(true);
 
         AddBallsUsed = false;
@@ -812,7 +812,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         CurrentBalls += AddBallsPermanent;
         AddBallsPermanent = 0;
 
-        Singleton<BallController>.Instance.SetBalls(CurrentBalls, false);
+        BallController.Instance.SetBalls(CurrentBalls, false);
         BallsCollected = CurrentBalls;
 
         // Rows advance at most once per throw, even if this method runs several times for the same
@@ -863,7 +863,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         }
 
         
-        Instantiate(Singleton<SharedReferences>.Instance.Prefab_Score, MainCanvas.transform, false).transform.position = go.transform.position;
+        Instantiate(SharedReferences.Instance.Prefab_Score, MainCanvas.transform, false).transform.position = go.transform.position;
         Score += 10;
         ScoreText.text = Score.ToString();
         if (BrokenBricks == TotalBricks && State == GameplayStates.WaitingForShoot && Endless == false)
@@ -929,14 +929,14 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
     public void PayToRemove()
     {
 
-        if (Singleton<ScoreManager>.Instance.Diamonds.Add(-150))
+        if (ScoreManager.Instance.Diamonds.Add(-150))
         {
             RemoveLinesAndContinue(3);
         }
         else
         {
             StoreManager.Show();
-            Singleton<StoreManager>.Instance.ShowAdOffer(() => { StoreManager.Hide();  RemoveLinesAndContinue(3); });
+            StoreManager.Instance.ShowAdOffer(() => { StoreManager.Hide();  RemoveLinesAndContinue(3); });
         }
     }
     public void AddBallsPermanently()
@@ -949,7 +949,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         if (Emojis.Contains(e))
         {
             EmojisMoving++;
-            Singleton<BaseTouchHandler>.Instance.enabled = false;
+            BaseTouchHandler.Instance.enabled = false;
         }
     }
     public void EmojiStopped(Emoji e)
@@ -959,7 +959,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             EmojisMoving--;
             if (EmojisMoving == 0)
             {
-                Singleton<BaseTouchHandler>.Instance.enabled = true;
+                BaseTouchHandler.Instance.enabled = true;
                 if (WaitingForEmoji)
                 {
                     OnMoveOver();
@@ -978,7 +978,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             EmojisMoving--;
             if (EmojisMoving == 0)
             {
-                Singleton<BaseTouchHandler>.Instance.enabled = true;
+                BaseTouchHandler.Instance.enabled = true;
                 OnMoveOver();
             }
         }
@@ -989,49 +989,49 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
 
         // One stored add-balls charge gives 28 extra balls for this shot only. With no charge, a
         // charge is bought with currency or an ad and the method runs again.
-        if (Singleton<ScoreManager>.Instance.AddBalls.Add(-1))
+        if (ScoreManager.Instance.AddBalls.Add(-1))
         {
-            Singleton<BallController>.Instance.SetBalls(CurrentBalls + 28, true);
+            BallController.Instance.SetBalls(CurrentBalls + 28, true);
             BallsCollected = CurrentBalls + 28;
             AddBallsButton.interactable = false;
             AddBallsUsed = true;
         }
         else
         {
-            if (Singleton<ScoreManager>.Instance.Diamonds.Add(-AddBallCosts[AddBallsPurchased]))
+            if (ScoreManager.Instance.Diamonds.Add(-AddBallCosts[AddBallsPurchased]))
             {
                 AddBallsPurchased++;
                 // The purchase index stops at the last price, so every later purchase costs the
                 // same.
                 if (AddBallsPurchased >= AddBallCosts.Length)
                     AddBallsPurchased = AddBallCosts.Length - 1;
-                Singleton<ScoreManager>.Instance.AddBalls.Add(1);
+                ScoreManager.Instance.AddBalls.Add(1);
                 AddBalls();
             }
             else
             {
                 StoreManager.Show(()=> { ChangeState(GameplayStates.WaitingForShoot); });
                 ChangeState(GameplayStates.Store);
-                Singleton<StoreManager>.Instance.ShowAdOffer(() =>
+                StoreManager.Instance.ShowAdOffer(() =>
                 {
                     StoreManager.Hide();
                     AddBallsPurchased++;
                     if (AddBallsPurchased >= AddBallCosts.Length)
                         AddBallsPurchased = AddBallCosts.Length - 1;
-                    Singleton<ScoreManager>.Instance.AddBalls.Add(1);
+                    ScoreManager.Instance.AddBalls.Add(1);
                     AddBalls();
                 });
             }
         }
-        SetSuperPower(AddBallsTransform, Singleton<ScoreManager>.Instance.AddBalls, AddBallCosts[AddBallsPurchased]);
+        SetSuperPower(AddBallsTransform, ScoreManager.Instance.AddBalls, AddBallCosts[AddBallsPurchased]);
     }
 
     public void Lazer(Transform t, PickableType LazerType = PickableType.LazerH)
     {
-        Singleton<BaseTouchHandler>.Instance.enabled = true;
+        BaseTouchHandler.Instance.enabled = true;
         AudioManager.PlayLazer();
 
-        GameObject h = Instantiate(Singleton<SharedReferences>.Instance.Prefab_LazerAnimation, MainCanvas.transform, false);
+        GameObject h = Instantiate(SharedReferences.Instance.Prefab_LazerAnimation, MainCanvas.transform, false);
         h.transform.position = t.position;
 
         if (LazerType == PickableType.LazerV)
@@ -1163,11 +1163,11 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         // The laser is only offered while at least one brick is present.
         if (FindObjectsOfType<Brick>().Length <= 0)
             return;
-        if (Singleton<ScoreManager>.Instance.Diamonds.Add(-2))
+        if (ScoreManager.Instance.Diamonds.Add(-2))
         {
             LazerButton.interactable = false;
             LazerPopup.SetActive(true);
-            Singleton<BaseTouchHandler>.Instance.enabled = false;
+            BaseTouchHandler.Instance.enabled = false;
             bool AtleastOne = false;
             int ChildCount = BricksParent.childCount;
             for (int i = 0; i < ChildCount; i++)
@@ -1192,23 +1192,23 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             // If no tile can be picked, the 2-unit charge is refunded and the mode is not shown.
             if (AtleastOne == false)
             {
-                Singleton<ScoreManager>.Instance.Diamonds.Add(2);
+                ScoreManager.Instance.Diamonds.Add(2);
                 LazerButton.interactable = true;
                 LazerPopup.SetActive(false);
-                Singleton<BaseTouchHandler>.Instance.enabled = true;
+                BaseTouchHandler.Instance.enabled = true;
                 return;
             }
 
-            SetSuperPower(LazerTransform, Singleton<ScoreManager>.Instance.Lazers, 2);
+            SetSuperPower(LazerTransform, ScoreManager.Instance.Lazers, 2);
         }
         else
         {
             StoreManager.Show();
-            Singleton<StoreManager>.Instance.ShowAdOffer(() => {
+            StoreManager.Instance.ShowAdOffer(() => {
                 StoreManager.Hide();
                 LazerButton.interactable = false;
                 LazerPopup.SetActive(true);
-                Singleton<BaseTouchHandler>.Instance.enabled = false;
+                BaseTouchHandler.Instance.enabled = false;
                 int ChildCount = BricksParent.childCount;
                 for (int i = 0; i < ChildCount; i++)
                 {
@@ -1227,7 +1227,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
                     }
                 }
 
-                SetSuperPower(LazerTransform, Singleton<ScoreManager>.Instance.Lazers, 2);
+                SetSuperPower(LazerTransform, ScoreManager.Instance.Lazers, 2);
             });
             
         }
@@ -1235,22 +1235,22 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
 
     public void Freeze()
     {
-		if (Singleton<ScoreManager>.Instance.Diamonds.Add(-2))
+		if (ScoreManager.Instance.Diamonds.Add(-2))
 		{
 			AudioManager.PlayFreeze();
 			// A freeze covers three upcoming row drops; each one is used up in OnMoveOver instead
 			// of moving the bricks down.
 			FreezeTimes = 3;
 			FreezeButton.interactable = false;
-	         SetSuperPower(FreezeTransform, Singleton<ScoreManager>.Instance.Freezes, 2);
+	         SetSuperPower(FreezeTransform, ScoreManager.Instance.Freezes, 2);
         }else
         {
             StoreManager.Show();
-            Singleton<StoreManager>.Instance.ShowAdOffer(()=> {
+            StoreManager.Instance.ShowAdOffer(()=> {
                 StoreManager.Hide();
                 FreezeTimes = 3;
                 FreezeButton.interactable = false;
-                SetSuperPower(FreezeTransform, Singleton<ScoreManager>.Instance.Freezes, 2);
+                SetSuperPower(FreezeTransform, ScoreManager.Instance.Freezes, 2);
             });
         }
     }
@@ -1260,12 +1260,12 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             return;
 
         AudioManager.PlayMagnet();
-        Singleton<BallController>.Instance.Magnet(TargetBallLocalPosition);
+        BallController.Instance.Magnet(TargetBallLocalPosition);
     }
     public void Bomb()
     {
         
-        if (Singleton<ScoreManager>.Instance.Bombs.Add(-1))
+        if (ScoreManager.Instance.Bombs.Add(-1))
         {
             AudioManager.PlayBomb();
 
@@ -1283,9 +1283,9 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         {
             // With no bomb charges, one is bought and the method runs again to use it. The ad path
             // instead applies the blast directly, without adding a charge.
-            if (Singleton<ScoreManager>.Instance.Diamonds.Add(-BombCosts[BombsPurchased]))
+            if (ScoreManager.Instance.Diamonds.Add(-BombCosts[BombsPurchased]))
             {
-                Singleton<ScoreManager>.Instance.Bombs.Add(1);
+                ScoreManager.Instance.Bombs.Add(1);
                 BombsPurchased++;
                 if (BombsPurchased >= BombCosts.Length)
                     BombsPurchased = BombCosts.Length - 1;
@@ -1295,7 +1295,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             {
                 StoreManager.Show(()=> { ChangeState(GameplayStates.WaitingForShoot); });
                 ChangeState(GameplayStates.Store);
-                Singleton<StoreManager>.Instance.ShowAdOffer(() =>
+                StoreManager.Instance.ShowAdOffer(() =>
                 {
                     StoreManager.Hide();
                     Brick[] Bricks = FindObjectsOfType<Brick>();
@@ -1308,7 +1308,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
                 });
             }
         }
-        SetSuperPower(BombTransform, Singleton<ScoreManager>.Instance.Bombs, BombCosts[BombsPurchased]);
+        SetSuperPower(BombTransform, ScoreManager.Instance.Bombs, BombCosts[BombsPurchased]);
     }
     public void BombNeighbours(Transform BombTransform)
     {
