@@ -461,18 +461,18 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
 
             PrimaryTrajectory.SetActive(true);
 
-            RaycastHit2D h3 = Physics2D.Raycast(TargetBallPosition, (PassThrough - TargetBallPosition), 15, WallMask);
+            RaycastHit2D WallHit = Physics2D.Raycast(TargetBallPosition, (PassThrough - TargetBallPosition), 15, WallMask);
             SecondaryTrajectory.SetActive(true);
 
-            SecondaryTrajectory.transform.position = h3.point;
+            SecondaryTrajectory.transform.position = WallHit.point;
             // The second trajectory starts at the wall hit point and follows the direction
             // reflected about the wall normal. The extra rotation lines it up with the sprite's
             // axis: ±90 degrees on side walls and 180 degrees on the top wall.
-            Vector3 v = Vector3.Reflect(h3.point - new Vector2(TargetBallPosition.x, TargetBallPosition.y), h3.normal).normalized;
-            SecondaryTrajectory.transform.rotation = Quaternion.FromToRotation(h3.normal, v);
-            if (h3.normal.x != 0)
+            Vector3 v = Vector3.Reflect(WallHit.point - new Vector2(TargetBallPosition.x, TargetBallPosition.y), WallHit.normal).normalized;
+            SecondaryTrajectory.transform.rotation = Quaternion.FromToRotation(WallHit.normal, v);
+            if (WallHit.normal.x != 0)
             {
-                SecondaryTrajectory.transform.rotation = Quaternion.Euler(0, 0, SecondaryTrajectory.transform.rotation.eulerAngles.z + (h3.normal.x) * (-90));
+                SecondaryTrajectory.transform.rotation = Quaternion.Euler(0, 0, SecondaryTrajectory.transform.rotation.eulerAngles.z + (WallHit.normal.x) * (-90));
             }
             else
             {
@@ -1031,12 +1031,12 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         BaseTouchHandler.Instance.enabled = true;
         AudioManager.PlayLazer();
 
-        GameObject h = Instantiate(SharedReferences.Instance.Prefab_LazerAnimation, MainCanvas.transform, false);
-        h.transform.position = t.position;
+        GameObject LazerAnimation = Instantiate(SharedReferences.Instance.Prefab_LazerAnimation, MainCanvas.transform, false);
+        LazerAnimation.transform.position = t.position;
 
         if (LazerType == PickableType.LazerV)
         {
-            h.transform.rotation = Quaternion.Euler(0, 0, 90);
+            LazerAnimation.transform.rotation = Quaternion.Euler(0, 0, 90);
         }
 
         // All tiles are greyed out and made unclickable again before the beam fires, which ends
@@ -1044,52 +1044,52 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         int ChildCount = BricksParent.childCount;
         for (int i = 0; i < ChildCount; i++)
         {
-            Image im;
-            if ((im = BricksParent.GetChild(i).GetComponent<Image>()) != null)
-                im.enabled = false;
-            Button im2;
-            if ((im2 = BricksParent.GetChild(i).GetComponent<Button>()) != null)
-                im2.enabled = false;
+            Image TileImage;
+            if ((TileImage = BricksParent.GetChild(i).GetComponent<Image>()) != null)
+                TileImage.enabled = false;
+            Button TileButton;
+            if ((TileButton = BricksParent.GetChild(i).GetComponent<Button>()) != null)
+                TileButton.enabled = false;
         }
 
         if (LazerType == PickableType.LazerH)
         {
-            RaycastHit2D[] h2 = Physics2D.RaycastAll(t.position, Vector2.right, 3000, BrickMask);
-            if (h2 != null)
+            RaycastHit2D[] Hits = Physics2D.RaycastAll(t.position, Vector2.right, 3000, BrickMask);
+            if (Hits != null)
             {
-                for (int i = 0; i < h2.Length; i++)
+                for (int i = 0; i < Hits.Length; i++)
                 {
                     Brick b;
                     Pickable p;
-                    if ((b = h2[i].transform.GetComponent<Brick>()) != null)
+                    if ((b = Hits[i].transform.GetComponent<Brick>()) != null)
                     {
                         b.Die();
                     }
-                    else if ((p = h2[i].transform.GetComponent<Pickable>()) != null)
+                    else if ((p = Hits[i].transform.GetComponent<Pickable>()) != null)
                     {
                         if (p.Type == PickableType.LazerH || p.Type == PickableType.LazerV)
                         {
                             p.Trigger();
                         }
-                    }else if(h2[i].transform.GetComponent<BombBrick>() != null)
+                    }else if(Hits[i].transform.GetComponent<BombBrick>() != null)
                     {
-                        h2[i].transform.GetComponent<BombBrick>().Die();
+                        Hits[i].transform.GetComponent<BombBrick>().Die();
                     }
                 }
             }
 
-             h2 = Physics2D.RaycastAll(t.position, Vector2.left, 3000, BrickMask);
-            if (h2 != null)
+             Hits = Physics2D.RaycastAll(t.position, Vector2.left, 3000, BrickMask);
+            if (Hits != null)
             {
-                for (int i = 0; i < h2.Length; i++)
+                for (int i = 0; i < Hits.Length; i++)
                 {
                     Brick b;
                     Pickable p;
-                    if ((b = h2[i].transform.GetComponent<Brick>()) != null)
+                    if ((b = Hits[i].transform.GetComponent<Brick>()) != null)
                     {
                         b.Die();
                     }
-                    else if ((p = h2[i].transform.GetComponent<Pickable>()) != null)
+                    else if ((p = Hits[i].transform.GetComponent<Pickable>()) != null)
                     {
                         if (p.Type == PickableType.LazerH || p.Type == PickableType.LazerV)
                         {
@@ -1097,61 +1097,61 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
                             // without triggering, unlike on the other three passes.
                             Destroy(p.parent);
                         }
-                    }else if (h2[i].transform.GetComponent<BombBrick>() != null)
+                    }else if (Hits[i].transform.GetComponent<BombBrick>() != null)
                     {
-                        h2[i].transform.GetComponent<BombBrick>().Die();
+                        Hits[i].transform.GetComponent<BombBrick>().Die();
                     }
                 }
             }
         }
         else
         {
-            RaycastHit2D[] h2 = Physics2D.RaycastAll(t.position, Vector2.up, 3000, BrickMask);
-            if (h2 != null)
+            RaycastHit2D[] Hits = Physics2D.RaycastAll(t.position, Vector2.up, 3000, BrickMask);
+            if (Hits != null)
             {
-                for (int i = 0; i < h2.Length; i++)
+                for (int i = 0; i < Hits.Length; i++)
                 {
                     Brick b;
                     Pickable p;
-                    if ((b = h2[i].transform.GetComponent<Brick>()) != null)
+                    if ((b = Hits[i].transform.GetComponent<Brick>()) != null)
                     {
                         b.Die();
                     }
-                    else if ((p = h2[i].transform.GetComponent<Pickable>()) != null)
+                    else if ((p = Hits[i].transform.GetComponent<Pickable>()) != null)
                     {
                         if (p.Type == PickableType.LazerH || p.Type == PickableType.LazerV)
                         {
                             p.Trigger();
                         }
                     }
-                    else if(h2[i].transform.GetComponent<BombBrick>() != null)
+                    else if(Hits[i].transform.GetComponent<BombBrick>() != null)
                     {
-                        h2[i].transform.GetComponent<BombBrick>().Die();
+                        Hits[i].transform.GetComponent<BombBrick>().Die();
                     }
                 }
             }
             
-            h2 = Physics2D.RaycastAll(t.position, Vector2.down, 3000, BrickMask);
-            if (h2 != null)
+            Hits = Physics2D.RaycastAll(t.position, Vector2.down, 3000, BrickMask);
+            if (Hits != null)
             {
-                for (int i = 0; i < h2.Length; i++)
+                for (int i = 0; i < Hits.Length; i++)
                 {
                     Brick b;
                     Pickable p;
-                    if ((b = h2[i].transform.GetComponent<Brick>()) != null)
+                    if ((b = Hits[i].transform.GetComponent<Brick>()) != null)
                     {
                         b.Die();
                     }
-                    else if ((p = h2[i].transform.GetComponent<Pickable>()) != null)
+                    else if ((p = Hits[i].transform.GetComponent<Pickable>()) != null)
                     {
                         if (p.Type == PickableType.LazerH || p.Type == PickableType.LazerV)
                         {
                             p.Trigger();
                         }
                     }
-                    else if(h2[i].transform.GetComponent<BombBrick>() != null)
+                    else if(Hits[i].transform.GetComponent<BombBrick>() != null)
                     {
-                        h2[i].transform.GetComponent<BombBrick>().Die();
+                        Hits[i].transform.GetComponent<BombBrick>().Die();
                     }
                 }
             }
@@ -1174,19 +1174,19 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             {
                 Transform t = BricksParent.GetChild(i);
 
-                Image im;
-                if ((im = t.GetComponent<Image>()) != null)
-                    im.enabled = true;
+                Image TileImage;
+                if ((TileImage = t.GetComponent<Image>()) != null)
+                    TileImage.enabled = true;
 
-                Button im2;
-                if ((im2 = t.GetComponent<Button>()) != null)
+                Button TileButton;
+                if ((TileButton = t.GetComponent<Button>()) != null)
                 {
                     AtleastOne = true;
-                    im2.onClick.RemoveAllListeners();
+                    TileButton.onClick.RemoveAllListeners();
                     // Each clickable tile becomes a target; clicking it fires the laser from that
                     // tile's position.
-                    im2.onClick.AddListener(() => { Lazer(t); });
-                    im2.enabled = true;
+                    TileButton.onClick.AddListener(() => { Lazer(t); });
+                    TileButton.enabled = true;
                 }
             }
             // If no tile can be picked, the 2-unit charge is refunded and the mode is not shown.
@@ -1214,16 +1214,16 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
                 {
                     Transform t = BricksParent.GetChild(i);
 
-                    Image im;
-                    if ((im = t.GetComponent<Image>()) != null)
-                        im.enabled = true;
+                    Image TileImage;
+                    if ((TileImage = t.GetComponent<Image>()) != null)
+                        TileImage.enabled = true;
 
-                    Button im2;
-                    if ((im2 = t.GetComponent<Button>()) != null)
+                    Button TileButton;
+                    if ((TileButton = t.GetComponent<Button>()) != null)
                     {
-                        im2.onClick.RemoveAllListeners();
-                        im2.onClick.AddListener(() => { Lazer(t); });
-                        im2.enabled = true;
+                        TileButton.onClick.RemoveAllListeners();
+                        TileButton.onClick.AddListener(() => { Lazer(t); });
+                        TileButton.enabled = true;
                     }
                 }
 
