@@ -57,8 +57,8 @@ public class BallController : Singleton<BallController> {
 		for (int i = 0; i < BallCount; i++) {
 			transform.GetChild(i).GetComponent<Rigidbody2D>().velocity = Vector3.zero;
 			transform.GetChild(i).GetComponent<CircleCollider2D>().enabled = false;
-			CurrentPositions.Add(transform.GetChild(i).transform.localPosition);
-			Balls.Add(transform.GetChild(i).transform);
+			CurrentPositions.Add(transform.GetChild(i).localPosition);
+			Balls.Add(transform.GetChild(i));
 		}
 
 		while (Balls.Count != 0) {
@@ -97,8 +97,7 @@ public class BallController : Singleton<BallController> {
 				Instantiate(transform.GetChild(0), transform, false);
 			}
 			if (Animate) {
-				int Start = BallCount;
-				StartCoroutine(AnimateBalls(Start,delegate () {
+				StartCoroutine(AnimateBalls(BallCount, delegate () {
 					GameplaySceneManager.Instance.ChangeState(GameplayStates.WaitingForShoot);
 				}));
 			}

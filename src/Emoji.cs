@@ -130,10 +130,10 @@ public class Emoji : MonoBehaviour {
 		// 5000-unit walk takes about 6.7 seconds.
 		while ((Vector2)(CurrentPosition = Vector3.MoveTowards(CurrentPosition, Target, Time.unscaledDeltaTime * 750)) != Target)
 		{
-			rt.anchoredPosition = (Vector2)CurrentPosition;
+			rt.anchoredPosition = CurrentPosition;
 			yield return null;
 		}
-		rt.anchoredPosition = (Vector2)CurrentPosition;
+		rt.anchoredPosition = CurrentPosition;
 		MoveRoutine = null;
 		anim.SetBool("falling", false);
 	}
@@ -146,10 +146,10 @@ public class Emoji : MonoBehaviour {
 		Vector3 CurrentPosition = rt.anchoredPosition;
 		while ((Vector2)(CurrentPosition = Vector3.MoveTowards(CurrentPosition, Target, Time.unscaledDeltaTime * 500)) != Target)
 		{
-			rt.anchoredPosition = (Vector2)CurrentPosition;
+			rt.anchoredPosition = CurrentPosition;
 			yield return null;
 		}
-		rt.anchoredPosition = (Vector2)CurrentPosition;
+		rt.anchoredPosition = CurrentPosition;
 		MoveRoutine = null;
 		GameplaySceneManager.Instance.EmojiStopped(this);
 		anim.SetBool("falling", false);

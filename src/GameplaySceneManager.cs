@@ -93,7 +93,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
             // The scene data holds a zero-based level index; adding 1 turns it into the level
             // number Level.GetLevel expects, and Continue passes the current LevelNumber back so
             // the next scene loads the following level.
-            CurrentLevel = Level.GetLevel((((int)SceneChanger.GetData()["level"] + 1)));
+            CurrentLevel = Level.GetLevel((int)SceneChanger.GetData()["level"] + 1);
             
             Analytics.CustomEvent("level_started", new Dictionary<string, object>() { { "level_number", CurrentLevel.LevelNumber } });
             if (CurrentLevel.LevelNumber == 1)
@@ -189,10 +189,10 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         if (MoveCount == 0)
         {
             BricksParent.GetComponent<RectTransform>().sizeDelta = new Vector2(BricksParent.GetComponent<RectTransform>().sizeDelta.x, TileSize * 9 + Gap * 8);
-            BricksParent.transform.localPosition = new Vector2(0, heightMinusBottomCollder);
+            BricksParent.localPosition = new Vector2(0, heightMinusBottomCollder);
 
             ProxyBricksParent.GetComponent<RectTransform>().sizeDelta = new Vector2(BricksParent.GetComponent<RectTransform>().sizeDelta.x, TileSize * 8 + Gap * 8);
-            ProxyBricksParent.transform.localPosition = new Vector2(0, heightMinusBottomCollder);
+            ProxyBricksParent.localPosition = new Vector2(0, heightMinusBottomCollder);
             float Width = BricksParent.GetComponent<RectTransform>().rect.width / 2;
             float Height = 0;
 
@@ -346,10 +346,10 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
         if (MoveCount == 0)
         {
             BricksParent.GetComponent<RectTransform>().sizeDelta = new Vector2(BricksParent.GetComponent<RectTransform>().sizeDelta.x, TileSize * 8 + Gap * 8);
-            BricksParent.transform.localPosition = new Vector2(0, heightMinusBottomCollder);
+            BricksParent.localPosition = new Vector2(0, heightMinusBottomCollder);
         }
         ProxyBricksParent.GetComponent<RectTransform>().sizeDelta = new Vector2(BricksParent.GetComponent<RectTransform>().sizeDelta.x, TileSize * 8 + Gap * 8);
-        ProxyBricksParent.transform.localPosition = new Vector2(0, heightMinusBottomCollder);
+        ProxyBricksParent.localPosition = new Vector2(0, heightMinusBottomCollder);
 
         float Width = BricksParent.GetComponent<RectTransform>().rect.width / 2;
         float Height = 0;
@@ -461,7 +461,7 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
 
             PrimaryTrajectory.SetActive(true);
 
-            RaycastHit2D WallHit = Physics2D.Raycast(TargetBallPosition, (PassThrough - TargetBallPosition), 15, WallMask);
+            RaycastHit2D WallHit = Physics2D.Raycast(TargetBallPosition, PassThrough - TargetBallPosition, 15, WallMask);
             SecondaryTrajectory.SetActive(true);
 
             SecondaryTrajectory.transform.position = WallHit.point;

@@ -12,7 +12,7 @@ class StoreManager : Singleton<StoreManager>
     private static GameObject Store = null;
     private static System.Action OnClose;
     private int BallToBuy;
-    private UnityEngine.Events.UnityAction RewardCallback;
+    private UnityAction RewardCallback;
     private bool BackToBalls = true;
     private void Start()
     {
@@ -144,7 +144,7 @@ class StoreManager : Singleton<StoreManager>
         Utils.SetActive(false, Insufficient);
     }
 
-    public void ShowAdOffer(UnityEngine.Events.UnityAction Callback)
+    public void ShowAdOffer(UnityAction Callback)
     {
         RewardCallback = Callback;
         StartCoroutine(_ShowAdOffer());

@@ -61,7 +61,7 @@ namespace Vellerel {
 			}
 		}
 
-		public void SetScore(int ScoreBoard,long Score, System.Action OnSuccess=null) {
+		public void SetScore(int ScoreBoard,long Score, Action OnSuccess=null) {
 			if (!score.ContainsKey(ScoreBoard))
 				score.Add(ScoreBoard, 0);
 			score[ScoreBoard] = Score;
