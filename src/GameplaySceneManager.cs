@@ -484,8 +484,8 @@ public class GameplaySceneManager : Singleton<GameplaySceneManager>
     {
         DropCount++;
         BricksParent.localPosition = new Vector3(BricksParent.localPosition.x, BricksParent.localPosition.y - TileSize - 4, BricksParent.localPosition.z);
-        // Toggling the game-over trigger object off and on presumably makes the physics engine
-        // send trigger enter events again for bricks that are now overlapping it after the move.
+        // Toggling the game-over trigger object off and on makes the physics engine send trigger
+        // enter events again for bricks that are now overlapping it after the move.
         GameOverObject.SetActive(false);
         GameOverObject.SetActive(true);
 

@@ -215,8 +215,7 @@ public class MainMenuSceneManager : Singleton<MainMenuSceneManager>
             SortedRank.Sort(
                 (x, y) => x.rank.CompareTo(y.rank)
             );
-            // Index 1 is passed, which appears to keep the first child, likely a header, while
-            // removing older rows.
+            // The first child, the header row, stays; the older rows after it are removed.
             Utils.DestroyChildren(1, LeaderboardParent.gameObject);
 
             for (int i = 0; i < SortedRank.Count; i++)
